@@ -48,7 +48,7 @@ namespace BLL.ETL {
 				// This count is used only for progress text and percentage.
 				int totCount = DbUtil.GetTableRecordCount(DataProviderType.SqlServer, ConnStr, _Instruction.SQL);
 
-				IDataReader rdr = CitationParserDALC.GetCitationText(_Instruction.ConnName, _Instruction.ConnName);
+				IDataReader rdr = CitationParserDALC.GetCitationText(_Instruction.ConnName, _Instruction.SQL);
 				if (rdr ==null) throw new Exception("Unable to retrieve citation source data");
 	
 				int iter = 0;
@@ -78,7 +78,7 @@ namespace BLL.ETL {
 								_Instruction.JournalNameField,
 								citation.Journal,
 								_Instruction.BookTitleMeetingField,
-								citation.Title,
+								citation.BookTitleOrMeetingName,
 								_Instruction.TitleField,
 								citation.Title,
 								_Instruction.AuthorsField,

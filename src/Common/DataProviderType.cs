@@ -1,0 +1,7 @@
+namespace Common
+{
+    /// <summary>
+    /// Database kinds that DbUtil can open.
+    /// </summary>
+    public enum DataProviderType { SqlServer };
+}
