@@ -217,7 +217,12 @@ namespace BLL.ETL
         /// <returns>true if the text holds more than one citation</returns>
         public bool ContainsMultipleCitations(string citationText)
         {
-            throw new NotImplementedException("ContainsMultipleCitations not implemented");
+            // One citation holds one volume-issue-page group and one publication year.
+            Dictionary<Range<int>, string> vips;
+            Dictionary<Range<int>, int> years;
+            TryParseVolumeIssuePage(citationText, out vips);
+            TryParseYear(citationText, out years);
+            return vips.Count > 1 || years.Count > 1;
         }
 
         /// <summary>
@@ -308,10 +313,10 @@ namespace BLL.ETL
                             Range<int> matchRange = new Range<int>(inRange.FromValue + outRange.FromValue, inRange.ToValue + outRange.FromValue);
                             yearRegions.Add(matchRange);
 
-                            // Every bare year found overwrites PubDate, so a full month-day-year
-                            // date from the previous pass is replaced by the last 19xx or 20xx
-                            // number that still sits in the unknown text.
-                            citation.PubDate = (years[inRange]).ToString();
+                            // A bare year sets PubDate only when the date pass found no date;
+                            // then the last 19xx or 20xx number in the unknown text wins.
+                            if (regions[CitationField.PubYear].Count == 0)
+                                citation.PubDate = (years[inRange]).ToString();
                         }
                     }
                     List<Range<int>> left = Remove(outRange, yearRegions);
@@ -789,16 +794,13 @@ namespace BLL.ETL
                         }
                     }
                 }
-                // Unknown is rebuilt only when a journal was picked. If none was picked,
-                // leftRegions stays empty and the assignment below clears Unknown completely.
+                // The regions not picked stay in Unknown whether a journal was picked or not.
                 if (maxJournalRange != null && maxJournalRange.ToValue > maxJournalRange.FromValue)
-                {
                     journalRegions.Add(maxJournalRange);
-                    foreach (Range<int> outRange in ranges)
-                    {
-                        if (outRange != maxJournalRange && !leftRegions.Contains(outRange))
-                            leftRegions.Add(outRange);
-                    }
+                foreach (Range<int> outRange in ranges)
+                {
+                    if (outRange != maxJournalRange && !leftRegions.Contains(outRange))
+                        leftRegions.Add(outRange);
                 }
 
                 if (regions.ContainsKey(CitationField.JournalMeetingBookSiteRefName))
@@ -1020,13 +1022,12 @@ namespace BLL.ETL
                             Range<int> matchRange = new Range<int>(inRange.FromValue + outRange.FromValue, inRange.ToValue + outRange.FromValue);
                             numberRegions.Add(matchRange);
                             int number = numbers[inRange];
-                            // inRange.FromValue is relative to outRange, not to the full text, but
-                            // it is compared with endPosition, which is an absolute offset.
-                            if (string.IsNullOrEmpty(citation.Volume) && inRange.FromValue > endPosition)                            
+                            // matchRange.FromValue, like endPosition, is an offset in the full text.
+                            if (string.IsNullOrEmpty(citation.Volume) && matchRange.FromValue > endPosition)                            
                                 citation.Volume = number.ToString();
-                            else if (string.IsNullOrEmpty(citation.Issue) && inRange.FromValue > endPosition)
+                            else if (string.IsNullOrEmpty(citation.Issue) && matchRange.FromValue > endPosition)
                                 citation.Issue = number.ToString();
-                            else if (string.IsNullOrEmpty(citation.Pages) && inRange.FromValue > endPosition)
+                            else if (string.IsNullOrEmpty(citation.Pages) && matchRange.FromValue > endPosition)
                                 citation.Pages = number.ToString();                           
                         }
                     }

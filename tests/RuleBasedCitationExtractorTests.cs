@@ -25,6 +25,26 @@ namespace CitationParser.Tests
             Assert.Null(citation.BookTitleOrMeetingName);
         }
 
+        [Theory]
+        [InlineData("Smith J. Trends since 1990 in molecular biology research. Nature. Mar 5, 2001;12(3):45-67", "PubDate", "Mar 5, 2001")]
+        [InlineData("Wu T. Rule based parsing of 3 reference styles. 12(3):45-67", "Title", "Rule based parsing of 3 reference styles")]
+        [InlineData("Jones P. Another paper on genomics analysis tools. Genome Research, 2005, 15", "Volume", "15")]
+        public void Parse_KeepsField(string text, string field, string expected)
+        {
+            Citation citation = new RuleBasedCitationExtractor().Parse(text);
+
+            Assert.Equal(expected, typeof(Citation).GetProperty(field).GetValue(citation));
+        }
+
+        [Theory]
+        [InlineData("Smith J. Title one. Nature 2001;12:45-67; Lee K. Title two. Science 2003;5(2):1-9.", true)]
+        [InlineData("Smith J. Nature 2001. Lee K. Science 2003;5(2):1-9.", true)]
+        [InlineData("Smith J, Lee K. A study of rule based citation parsing. J Biol Chem. 2001;12(3):45-67.", false)]
+        public void ContainsMultipleCitations(string text, bool expected)
+        {
+            Assert.Equal(expected, new RuleBasedCitationExtractor().ContainsMultipleCitations(text));
+        }
+
         [Fact]
         public void Range_OverlapsAtEndsAndIsAKeyByValue()
         {
