@@ -42,13 +42,14 @@ namespace BLL.ETL {
 
 		protected override void StartWork() {
 	
+			IDataReader rdr = null;
 			try {
 
 				string ConnStr = ConfigurationManager.ConnectionStrings[_Instruction.ConnName].ConnectionString;
 				// This count is used only for progress text and percentage.
 				int totCount = DbUtil.GetTableRecordCount(DataProviderType.SqlServer, ConnStr, _Instruction.SQL);
 
-				IDataReader rdr = CitationParserDALC.GetCitationText(_Instruction.ConnName, _Instruction.SQL);
+				rdr = CitationParserDALC.GetCitationText(_Instruction.ConnName, _Instruction.SQL);
 				if (rdr ==null) throw new Exception("Unable to retrieve citation source data");
 	
 				int iter = 0;
@@ -117,7 +118,8 @@ namespace BLL.ETL {
 	
 			} catch(Exception x) {
 				// Errors caught here end the run and are reported with true, unlike parse errors,
-				// which are reported with false.
+				// which are reported with false. The reader, and with it the connection, is closed first.
+				if (rdr != null) rdr.Close();
 				if (WorkerErredEvent != null)
 					WorkerErredEvent(this.JobTicket, this.GetType(), Instruction, x.ToString(), true);
 			}

@@ -145,7 +145,7 @@ namespace BLL.ETL
             // colon, and "v: p.p1-p2". Parse runs this pattern again on each matched text to read
             // the v, i, p1 and p2 groups, so the group names must stay as they are. For
             // "12(3):45-67" it gives v=12, i=3, p1=45, p2=67.
-            _VolumeIssuePagePattern = @"(?<v>\d+)\s*:\s*(?<p1>\d+)\s*\-\s*(?<p2>\d+)|(?<v>\d+)\s*\(\s*(?<i>\d+[\-\s]*\d*)\s*\)\s*:?\s*(?<p1>\d+)\s*\-\s*(?<p2>\d+)|(?<v>\d+)\s*:\s*[p|pp|page]\.?\s*(?<p1>\d+)\s*[\-~]\s*(?<p2>\d+)";
+            _VolumeIssuePagePattern = @"(?<v>\d+)\s*:\s*(?<p1>\d+)\s*\-\s*(?<p2>\d+)|(?<v>\d+)\s*\(\s*(?<i>\d+[\-\s]*\d*)\s*\)\s*:?\s*(?<p1>\d+)\s*\-\s*(?<p2>\d+)|(?<v>\d+)\s*:\s*(?:p|pp|page)\.?\s*(?<p1>\d+)\s*[\-~]\s*(?<p2>\d+)";
             // The first alternative needs a page key before the number, as in "pp. 45-67". The
             // second takes a trailing "p." after the number, as in "45-67 p.". TryParsePageRanges
             // runs it with IgnoreCase.
@@ -1273,8 +1273,8 @@ namespace BLL.ETL
         private bool TryParseNumbers(string citationText, out Dictionary<Range<int>, int> numbers)
         {
             numbers = new Dictionary<Range<int>, int>();
-            // The stop-character list built below is never used. Every whole-word number is
-            // collected, and ContainsKey guards against a repeated range.
+            // The stop-character list built below is never used. Every whole-word number that
+            // fits an Int32 is collected, and ContainsKey guards against a repeated range.
             Regex regEx = new Regex(@"\b(\d+)\b");
             List<char> stopEncodings = new List<char>();
             foreach (char key in this._StopWordsEncodings.Keys)
@@ -1286,7 +1286,11 @@ namespace BLL.ETL
             }
             for (Match match = regEx.Match(citationText); match.Success; match = match.NextMatch())
             {
-                int number = int.Parse(match.Groups[1].Value);
+                // A digit run that is no Int32, such as a thirteen-digit ISBN, is no volume,
+                // issue or page number, so it is passed over.
+                int number;
+                if (!int.TryParse(match.Groups[1].Value, out number))
+                    continue;
                 Range<int> range = new Range<int>();
                 range.FromValue = match.Index;
                 range.ToValue = match.Index + match.Value.Length;
@@ -1389,8 +1393,9 @@ namespace BLL.ETL
         private bool IsAuthorsField(ref string regionText,out string numberStr)
         {
             numberStr = string.Empty;
-            // A leading number, such as a reference index or a year, is removed before the author
-            // test. A trailing number after a non-digit is removed afterwards. When both are
+            // Both patterns match the whole region, so a region that starts with a number, such as
+            // a reference index, or ends with one after a non-digit is cleared and fails the author
+            // test; Parse's later phrase split can still find the names in it. When both are
             // present, numberStr keeps the trailing one.
             Regex firstNumRegex = new Regex(@"^(\d+).+$");
             if (firstNumRegex.IsMatch(regionText))

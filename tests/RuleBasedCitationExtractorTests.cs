@@ -29,6 +29,7 @@ namespace CitationParser.Tests
         [InlineData("Smith J. Trends since 1990 in molecular biology research. Nature. Mar 5, 2001;12(3):45-67", "PubDate", "Mar 5, 2001")]
         [InlineData("Wu T. Rule based parsing of 3 reference styles. 12(3):45-67", "Title", "Rule based parsing of 3 reference styles")]
         [InlineData("Jones P. Another paper on genomics analysis tools. Genome Research, 2005, 15", "Volume", "15")]
+        [InlineData("Jones P. Another paper on genomics analysis tools. Genome Research. 2005, 15(3):45-67. ISBN 9781234567897", "Pages", "45-67")]
         public void Parse_KeepsField(string text, string field, string expected)
         {
             Citation citation = new RuleBasedCitationExtractor().Parse(text);
