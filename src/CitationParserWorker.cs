@@ -131,8 +131,8 @@ namespace BLL.ETL {
 			result = new Citation();
 
 			try {
-				RuleBasedCitationExtractor cSorter = new RuleBasedCitationExtractor();
-				result = cSorter.Parse(citationText);
+				RuleBasedCitationExtractor extractor = new RuleBasedCitationExtractor();
+				result = extractor.Parse(citationText);
 				return true;
 
 			} catch (Exception x) {
