@@ -340,7 +340,7 @@ namespace BLL.ETL
             if (regions.ContainsKey(CitationField.Unknown))
             {
                 ranges = regions[CitationField.Unknown];           
-                List<Range<int>> vInIpRegions = new List<Range<int>>();
+                List<Range<int>> volumeIssuePageRegions = new List<Range<int>>();
                 List<Range<int>> leftRegions = new List<Range<int>>();
                 foreach (Range<int> outRange in ranges)
                 {
@@ -351,7 +351,7 @@ namespace BLL.ETL
                         foreach (Range<int> inRange in vips.Keys)
                         {
                             Range<int> matchRange = new Range<int>(inRange.FromValue + outRange.FromValue, inRange.ToValue + outRange.FromValue);
-                            vInIpRegions.Add(matchRange);
+                            volumeIssuePageRegions.Add(matchRange);
 
                             // TryParseVolumeIssuePage returns only the matched text, so the
                             // pattern is matched again here to read its named groups. The last
@@ -367,10 +367,10 @@ namespace BLL.ETL
                             }
                         }
                     }
-                    List<Range<int>> left = Remove(outRange, vInIpRegions);
+                    List<Range<int>> left = Remove(outRange, volumeIssuePageRegions);
                     leftRegions.AddRange(left);
                 }               
-                regions.Add(CitationField.VolumeIssuePage, vInIpRegions);
+                regions.Add(CitationField.VolumeIssuePage, volumeIssuePageRegions);
                 regions[CitationField.Unknown] = leftRegions;
             }
 
@@ -828,25 +828,25 @@ namespace BLL.ETL
                     Match match = etalRegex.Match(inStr);
                     if (match.Success)
                     {
-                        int positon = match.Index + match.Value.Length;
+                        int position = match.Index + match.Value.Length;
                         // The text after "et al" must be at least about four characters long
                         // before it is tested as a journal.
-                        if (positon < inStr.Length - 3)
+                        if (position < inStr.Length - 3)
                         {
-                            string subText = inStr.Substring(positon);
-                            string etalStr = string.Empty;
-                            if (IsJournalNameField(ref subText, out etalStr))
+                            string subText = inStr.Substring(position);
+                            string numberStr = string.Empty;
+                            if (IsJournalNameField(ref subText, out numberStr))
                             {
                                 citation.Journal = subText;
-                                citation.Authors = inStr.Substring(0, positon);
-                                Range<int> matchRange = new Range<int>(outRange.FromValue + positon, outRange.ToValue);
+                                citation.Authors = inStr.Substring(0, position);
+                                Range<int> matchRange = new Range<int>(outRange.FromValue + position, outRange.ToValue);
                                 journalRegions.Add(matchRange);
                                 if (regions.ContainsKey(CitationField.JournalMeetingBookSiteRefName))
                                     regions[CitationField.JournalMeetingBookSiteRefName] = journalRegions;
                                 else
                                     regions.Add(CitationField.JournalMeetingBookSiteRefName, journalRegions);
 
-                                Range<int> oriRange = new Range<int>(outRange.FromValue, outRange.FromValue + positon);
+                                Range<int> oriRange = new Range<int>(outRange.FromValue, outRange.FromValue + position);
                                 tempAuthorRegions.Add(oriRange);
                                 // Only the first author region with a valid journal after "et al"
                                 // is split. tempAuthorRegions is filled here but never stored back
@@ -860,7 +860,7 @@ namespace BLL.ETL
                 // passes wins. Author-like text without "et al" can therefore become the journal.
                 if (string.IsNullOrEmpty(citation.Journal) && ranges.Count > 0)
                 {
-                    Range<int> firstRange = null;
+                    Range<int> journalRange = null;
                     for (int i = 0; i < ranges.Count; i++)
                     {
                         Range<int> outRange = ranges[i];
@@ -868,13 +868,13 @@ namespace BLL.ETL
                         string numberStr = string.Empty;
                         if (IsJournalNameField(ref subText, out numberStr))
                         {
-                            firstRange = outRange;
+                            journalRange = outRange;
                             citation.Journal = subText;
                         }
                     }
-                    if (firstRange != null)
+                    if (journalRange != null)
                     {                       
-                        journalRegions.Add(firstRange);
+                        journalRegions.Add(journalRange);
                         if (regions.ContainsKey(CitationField.JournalMeetingBookSiteRefName))
                             regions[CitationField.JournalMeetingBookSiteRefName] = journalRegions;
                         else
@@ -882,7 +882,7 @@ namespace BLL.ETL
 
                         foreach (Range<int> item in ranges)
                         {
-                            if (item != firstRange)
+                            if (item != journalRange)
                                 tempAuthorRegions.Add(item);
                         }
                         regions[CitationField.AuthorList] = ranges;
